@@ -1,0 +1,9 @@
+namespace MobileNfcReader.Gui.ViewModels
+{
+    internal enum AutomaticOpeningFunction
+    {
+        AutomaticOpeningDisabled = 0,
+        AutomaticOpeningAfterDelay = 1,
+        AutomaticOpeningOnTime = 2
+    }
+}

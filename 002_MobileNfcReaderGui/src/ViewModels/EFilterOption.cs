@@ -1,0 +1,12 @@
+namespace MobileNfcReader.Gui.ViewModels
+{
+    public enum EFilterOption
+    {
+        All = 0,
+        Virgin,
+        Modified,
+        BatteryEmpty,
+        BatteryLow,
+        Assigned
+    }
+}

@@ -1,0 +1,10 @@
+namespace MobileNfcReader.Gui.ViewModels
+{
+    internal enum LockMode
+    {
+        DataMobile = 0,
+        Freelocker = 1,
+        Demo = 2,
+        Default = Demo
+    }
+}
