@@ -3,16 +3,22 @@ using System.Collections.Generic;
 
 namespace MobileNfcReader
 {
-  internal interface IAdapter : IDisposable
+  /// <summary>
+  /// Interface adaptéru vrstvy fyzického přenosu dat.
+  /// </summary>
+  public interface IAdapter : IDisposable
   {
     event EventHandler<AdapterDataEventArgs> DataReceived;
+    event EventHandler<AdapterDataEventArgs> DataSent;
     event EventHandler<AdapterIsReadyChangedEventArgs> IsReadyChanged;
+
+    bool IsDisposed { get; }
 
     bool IsReady { get; }
 
-    bool Send(IReadOnlyList<byte> data);
+    void Send(IReadOnlyList<byte> data);
 
-    void ClosePort();
+    void ClosePort(); // Uzavřít port.
   }
 
   public class AdapterDataEventArgs : EventArgs

@@ -3,7 +3,6 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using MobileNfcReader.Gui.Models.Core;
 using MobileNfcReader.Gui.Properties;
 using MobileNfcReader.Gui.ViewModels;
 

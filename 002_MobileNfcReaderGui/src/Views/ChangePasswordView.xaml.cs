@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using MobileNfcReader.Gui.Models;
 using MobileNfcReader.Gui.Properties;
 using MobileNfcReader.Gui.ViewModels;
-using MobileNfcReader.Gui.UserControls;
 
 namespace MobileNfcReader.Gui.Views
 {

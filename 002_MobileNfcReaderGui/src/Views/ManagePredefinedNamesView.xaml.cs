@@ -8,11 +8,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using MobileNfcReader.Gui.Models;
-using MobileNfcReader.Gui.Models.Core;
 using MobileNfcReader.Gui.ViewModels;
 using MobileNfcReader.Gui.Properties;
-using MobileNfcReader.Gui.Models.OfflineDatabase;
-using MobileNfcReader.Gui.UserControls;
 
 namespace MobileNfcReader.Gui.Views
 {

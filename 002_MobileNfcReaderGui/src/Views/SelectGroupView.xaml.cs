@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using MobileNfcReader.Gui.Models.Core;
 using MobileNfcReader.Gui.ViewModels;
 
 namespace MobileNfcReader.Gui.Views
