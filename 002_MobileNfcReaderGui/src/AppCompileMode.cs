@@ -4,6 +4,7 @@ namespace MobileNfcReader.Gui
     {
         Normal = 0,
         Freelocker = 1,
-        Zallevia = 2
+        Zallevia = 2,
+        Ixdabex = 3
     }
 }

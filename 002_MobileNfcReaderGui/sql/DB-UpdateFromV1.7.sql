@@ -1,0 +1,1 @@
+UPDATE [Settings] SET [Value] = '1.8' WHERE [Key] = 'Version';

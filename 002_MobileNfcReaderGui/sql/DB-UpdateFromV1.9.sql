@@ -1,0 +1,1 @@
+UPDATE [Settings] SET [Value] = '1.10' WHERE [Key] = 'Version';
