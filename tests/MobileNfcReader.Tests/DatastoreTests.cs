@@ -19,6 +19,36 @@ namespace MobileNfcReader.Tests
       Installation.Dispose();
     }
 
+    internal static void Execute(string path, string sql)
+    {
+      using (var connection = new SQLiteConnection("URI=file:" + path + ";"))
+      {
+        connection.Open();
+        using (var command = new SQLiteCommand(sql, connection))
+        {
+          command.ExecuteNonQuery();
+        }
+      }
+    }
+
+    internal static string[] Query(string path, string sql)
+    {
+      var values = new List<string>();
+      using (var connection = new SQLiteConnection("URI=file:" + path + ";"))
+      {
+        connection.Open();
+        using (var command = new SQLiteCommand(sql, connection))
+        using (var reader = command.ExecuteReader())
+        {
+          while (reader.Read())
+          {
+            values.Add(reader.IsDBNull(0) ? null : Convert.ToString(reader.GetValue(0)));
+          }
+        }
+      }
+      return values.ToArray();
+    }
+
     [Fact]
     public async Task NewInstallationHasThreeCategoriesAndOneRootGroup()
     {
@@ -33,6 +63,132 @@ namespace MobileNfcReader.Tests
         Assert.Single(groups);
         Assert.Null(groups[0].ParentId);
       }
+    }
+
+    [Fact]
+    public async Task CreateReadSaveAndDeleteGoThroughTheCache()
+    {
+      string path = Installation.PathOf("Crud");
+      using (var datastore = new SQLiteDatastore(path, 0))
+      {
+        var template = new LockViewModel { Uid = "00000000AB", Name = "Front door", Parameter7 = "12" };
+        template.StatusField.WriteLog = true;
+        var created = await datastore.CreateAsync<LockViewModel>(template.GetData());
+        Assert.NotNull(created.Id);
+        Assert.Same(created, await datastore.GetAsync<LockViewModel>(created.Id));
+
+        created.Name = "Back door";
+        await datastore.SaveAsync(created);
+        datastore.FlushCache();
+        var reloaded = await datastore.GetAsync<LockViewModel>(created.Id);
+        Assert.NotSame(created, reloaded);
+        Assert.Empty(created.CompareTo(reloaded));
+
+        await datastore.DeleteAsync(reloaded);
+        Assert.Null(reloaded.Id);
+        Assert.Null(await datastore.GetAsync<LockViewModel>(created.Id));
+      }
+      Assert.Empty(Query(path, "SELECT [Id] FROM [Lock];"));
+    }
+
+    [Fact]
+    public async Task LinksAndForeignKeyRowsAreReadBack()
+    {
+      using (var datastore = new SQLiteDatastore(Installation.PathOf("Links"), 0))
+      {
+        var root = (await datastore.GetAsync<GroupViewModel>()).Single();
+        var lockViewModel = await datastore.CreateAsync<LockViewModel>(new LockViewModel { Uid = "0000000001" }.GetData());
+
+        await datastore.LinkAsync(root, lockViewModel);
+        Assert.Same(lockViewModel, (await datastore.GetLinkedAsync<LockViewModel>(root)).Single());
+        await datastore.UnlinkAsync(root, lockViewModel);
+        Assert.Empty(await datastore.GetLinkedAsync<LockViewModel>(root));
+
+        var older = new LogViewModel { RecordIndex = 1, Action = 0, PermissionUid = "" };
+        var newer = new LogViewModel { RecordIndex = 2, Action = 1, PermissionUid = "01 02 03 04 05 06 07 08 09 0A" };
+        await datastore.CreateAsync(lockViewModel, older, new DateTime(2024, 5, 1, 8, 0, 0), "LockId");
+        await datastore.CreateAsync(lockViewModel, newer, new DateTime(2024, 5, 2, 9, 30, 15), "LockId");
+        datastore.FlushCache();
+
+        var logs = await datastore.GetLinkedAsync<LogViewModel>(lockViewModel, "LockId", "TimeStamp", "-1");
+        Assert.Equal(new[] { "2", "1" }, logs.Select(l => l.RecordIndexString));
+        Assert.Equal(new DateTime(2024, 5, 2, 9, 30, 15), logs[0].Timestamp);
+        Assert.Equal("01 02 03 04 05 06 07 08 09 0A", logs[0].PermissionUid);
+      }
+    }
+
+    [Fact]
+    public async Task NextLockUidFollowsTheHighestUid()
+    {
+      using (var datastore = new SQLiteDatastore(Installation.PathOf("Uids"), 0))
+      {
+        Assert.Null(datastore.NextLockUid());
+
+        await datastore.CreateAsync(new LockViewModel { Uid = "00000000FF" });
+        await datastore.CreateAsync(new LockViewModel { Uid = "0000000010" });
+        Assert.Equal("0000000100", datastore.NextLockUid());
+      }
+    }
+
+    private const string Version11Database = @"
+CREATE TABLE [Settings] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT, [Key] TEXT, [Value] TEXT);
+INSERT INTO [Settings] ([Key], [Value]) VALUES ('Version', '1.1');
+CREATE TABLE [Lock] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT, [Uid] TEXT, [Name] TEXT, [StatusField] TEXT, [IsEmergencyOpeningEnabled] TEXT);
+INSERT INTO [Lock] ([Id], [Uid], [Name], [StatusField], [IsEmergencyOpeningEnabled]) VALUES (1, '0000000001', 'Low battery opens', '65', 'False'), (2, '0000000002', 'Emergency opening', '1', 'True');
+CREATE TABLE [Permission] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT, [Uid] TEXT, [FirstName] TEXT, [LastName] TEXT, [IsVirgin] TEXT);
+CREATE TABLE [Lock_Permission] ([LockId] INTEGER, [PermissionId] INTEGER);
+CREATE TABLE [Lock_Log] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT, [LockId] INTEGER, [RecordIndex] TEXT, [TimeStamp] TEXT, [Action] TEXT, [PermissionUid] TEXT);
+INSERT INTO [Lock_Log] ([LockId], [RecordIndex], [TimeStamp], [Action], [PermissionUid]) VALUES (1, '00FF', '2020-01-01 10:00:00', '0', ''), (1, '1A', '2020-01-01 11:00:00', '1', '');";
+
+    [Fact]
+    public void Version11DatabaseIsUpgradedAndBackedUp()
+    {
+      string path = Installation.PathOf("Old");
+      Execute(path, Version11Database);
+
+      using (var datastore = new SQLiteDatastore(path, 0))
+      {
+        Assert.True(datastore.DidAlreadyExist);
+      }
+
+      Assert.Equal(new[] { "1.11" }, Query(path, "SELECT [Value] FROM [Settings] WHERE [Key] = 'Version';"));
+      Assert.Equal(new[] { "255", "26" }, Query(path, "SELECT [RecordIndex] FROM [Lock_Log] ORDER BY [Id];"));
+      // Bit 6 of the status field meant "opens on low battery" up to 1.3 and "emergency opening" from 1.4 on.
+      Assert.Equal(new[] { "3", "0" }, Query(path, "SELECT [LowBatteryFunction] FROM [Lock] ORDER BY [Id];"));
+      Assert.Equal(new[] { "1", "65" }, Query(path, "SELECT [StatusField] FROM [Lock] ORDER BY [Id];"));
+      Assert.True(File.Exists(Path.Combine(Installation.Folder, "Backups", "Old_DBv1.1.sqlite")));
+    }
+
+    [Fact]
+    public void NewerDatabaseIsRefused()
+    {
+      string path = Installation.PathOf("Newer");
+      new SQLiteDatastore(path, 0).Dispose();
+      Execute(path, "UPDATE [Settings] SET [Value] = '1.12' WHERE [Key] = 'Version';");
+
+      var exception = Assert.Throws<SQLiteDatastore.UpdateDbException>(() => new SQLiteDatastore(path, 0));
+      Assert.Equal(SQLiteDatastore.UpdateDbResult.DbIsTooNew, exception.UpdateResult);
+      Assert.True(File.Exists(path));
+    }
+
+    [Fact]
+    public async Task CyclicBackupsAreNumberedAndTheOldestDropped()
+    {
+      string backups = Path.Combine(Installation.Folder, "Backups");
+      Directory.CreateDirectory(backups);
+      for (int i = 1; i <= 20; i++)
+      {
+        File.WriteAllText(Path.Combine(backups, "Cyclic_" + i + ".sqlite"), "");
+      }
+
+      using (var datastore = new SQLiteDatastore(Installation.PathOf("Cyclic"), 0))
+      {
+        await datastore.CreateCyclicBackupAsync();
+      }
+
+      Assert.False(File.Exists(Path.Combine(backups, "Cyclic_1.sqlite")));
+      Assert.True(File.Exists(Path.Combine(backups, "Cyclic_2.sqlite")));
+      Assert.True(new FileInfo(Path.Combine(backups, "Cyclic_21.sqlite")).Length > 0);
     }
   }
 }
