@@ -336,9 +336,23 @@ namespace MobileNfcReader.Gui.ViewModels
 
         #region Device Commands
 
+        /// <summary>
+        /// The owner of the device commands' dialogs. A loop, not a lambda: a lambda over a WPF
+        /// type would be cached beside the data methods' lambdas, which then fail to load on Mono.
+        /// </summary>
         private static Window ActiveWindow
         {
-            get { return Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive) ?? Application.Current.MainWindow; }
+            get
+            {
+                foreach (Window window in Application.Current.Windows)
+                {
+                    if (window.IsActive)
+                    {
+                        return window;
+                    }
+                }
+                return Application.Current.MainWindow;
+            }
         }
 
         private static void ShowMessage(string message)
