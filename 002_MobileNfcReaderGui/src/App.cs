@@ -87,6 +87,7 @@ namespace MobileNfcReader.Gui
 
     void OnExit(object sender, ExitEventArgs e)
     {
+      Datastore = MainViewModel.Instance.Datastore;
       if (Datastore != null)
       {
         Datastore.Dispose();

@@ -24,6 +24,8 @@ namespace MobileNfcReader.Gui.Views
       viewModel.CloseWindowRequest += viewModel_CloseWindowRequest;
       this.DataContext = viewModel;
 
+      SelectGroupViewIntro.Text = Properties.Resources.SelectGroupViewIntro;
+
       // The intro text is shown only when caller is exactly "DownloadFirmware". Any other value,
       // including the default null, collapses it to zero height.
       if (caller != "DownloadFirmware")
