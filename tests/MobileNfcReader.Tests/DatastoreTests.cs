@@ -137,14 +137,16 @@ CREATE TABLE [Lock] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT, [Uid] TEXT, [Name] 
 INSERT INTO [Lock] ([Id], [Uid], [Name], [StatusField], [IsEmergencyOpeningEnabled]) VALUES (1, '0000000001', 'Low battery opens', '65', 'False'), (2, '0000000002', 'Emergency opening', '1', 'True');
 CREATE TABLE [Permission] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT, [Uid] TEXT, [FirstName] TEXT, [LastName] TEXT, [IsVirgin] TEXT);
 CREATE TABLE [Lock_Permission] ([LockId] INTEGER, [PermissionId] INTEGER);
-CREATE TABLE [Lock_Log] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT, [LockId] INTEGER, [RecordIndex] TEXT, [TimeStamp] TEXT, [Action] TEXT, [PermissionUid] TEXT);
+CREATE TABLE [Lock_Log] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT, [LockId] INTEGER, [RecordIndex] TEXT, [TimeStamp] TEXT, [Action] TEXT, [PermissionUid] TEXT);";
+
+    private const string Version11Logs = @"
 INSERT INTO [Lock_Log] ([LockId], [RecordIndex], [TimeStamp], [Action], [PermissionUid]) VALUES (1, '00FF', '2020-01-01 10:00:00', '0', ''), (1, '1A', '2020-01-01 11:00:00', '1', '');";
 
     [Fact]
     public void Version11DatabaseIsUpgradedAndBackedUp()
     {
       string path = Installation.PathOf("Old");
-      Execute(path, Version11Database);
+      Execute(path, Version11Database + Version11Logs);
 
       using (var datastore = new SQLiteDatastore(path, 0))
       {
@@ -157,6 +159,17 @@ INSERT INTO [Lock_Log] ([LockId], [RecordIndex], [TimeStamp], [Action], [Permiss
       Assert.Equal(new[] { "3", "0" }, Query(path, "SELECT [LowBatteryFunction] FROM [Lock] ORDER BY [Id];"));
       Assert.Equal(new[] { "1", "65" }, Query(path, "SELECT [StatusField] FROM [Lock] ORDER BY [Id];"));
       Assert.True(File.Exists(Path.Combine(Installation.Folder, "Backups", "Old_DBv1.1.sqlite")));
+    }
+
+    [Fact]
+    public void Version11DatabaseWithoutLogsIsUpgraded()
+    {
+      string path = Installation.PathOf("OldEmpty");
+      Execute(path, Version11Database);
+
+      new SQLiteDatastore(path, 0).Dispose();
+
+      Assert.Equal(new[] { "1.11" }, Query(path, "SELECT [Value] FROM [Settings] WHERE [Key] = 'Version';"));
     }
 
     [Fact]

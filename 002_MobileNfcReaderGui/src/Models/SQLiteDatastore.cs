@@ -350,9 +350,13 @@ namespace MobileNfcReader.Gui.Models
                 }
                 finalUpdateString.Append("END\nWHERE [Id] IN (" + wrappedIdBuilder.ToString() + ");");
 
-                using (SQLiteCommand commandConvertLockLog = new SQLiteCommand(finalUpdateString.ToString(), Connection))
+                // Without log records the statement would be "CASE Id END", which is no valid SQL.
+                if (!firstTime)
                 {
-                    commandConvertLockLog.ExecuteNonQuery();
+                    using (SQLiteCommand commandConvertLockLog = new SQLiteCommand(finalUpdateString.ToString(), Connection))
+                    {
+                        commandConvertLockLog.ExecuteNonQuery();
+                    }
                 }
 
                 // Update the database version
