@@ -24,8 +24,8 @@ namespace MobileNfcReader.Gui.ViewModels
             LockUids = device.GetLockUids() ?? new string[0];
             Status = string.Format(Resources.ImportLocksFound, LockUids.Count);
 
-            Import = new DelegateCommand(() => !IsBusy && LockUids.Count > 0, async () => await DoImportAsync());
-            Close = new DelegateCommand(() => !IsBusy, () => OnCloseRequest());
+            Import = new DelegateCommand(() => LockUids.Count > 0, async () => await DoImportAsync());
+            Close = new DelegateCommand(() => OnCloseRequest());
         }
 
         #region Properties
@@ -41,20 +41,6 @@ namespace MobileNfcReader.Gui.ViewModels
                 if (BackingFieldStatus == value) return;
                 BackingFieldStatus = value;
                 OnPropertyChanged(nameof(Status));
-            }
-        }
-
-        private bool BackingFieldIsBusy;
-        public bool IsBusy
-        {
-            get { return BackingFieldIsBusy; }
-            private set
-            {
-                if (BackingFieldIsBusy == value) return;
-                BackingFieldIsBusy = value;
-                OnPropertyChanged(nameof(IsBusy));
-                (Import as DelegateCommand).OnCanExecuteChanged();
-                (Close as DelegateCommand).OnCanExecuteChanged();
             }
         }
 
@@ -77,7 +63,6 @@ namespace MobileNfcReader.Gui.ViewModels
 
         private async Task DoImportAsync()
         {
-            IsBusy = true;
             MainViewModel main = MainViewModel.Instance;
             bool isReadLogsEnabled = SettingsViewModel.Instance.ApplicationSettings.IsReadLogsEnabled;
             int newLocks = 0;
@@ -131,7 +116,6 @@ namespace MobileNfcReader.Gui.ViewModels
 
             Status = string.Format(Resources.ImportLocksDone, newLocks, records);
             DebugView.Log("Import locks from " + Device.Name + ": " + newLocks + " new locks, " + records + " log records");
-            IsBusy = false;
         }
 
         #endregion
