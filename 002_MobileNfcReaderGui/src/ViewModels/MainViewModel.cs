@@ -141,7 +141,6 @@ namespace MobileNfcReader.Gui.ViewModels
             {
                 group.Locks.Reset(await Datastore.GetLinkedAsync<LockViewModel>(group));
                 group.Permissions.Reset(await Datastore.GetLinkedAsync<PermissionViewModel>(group));
-                group.ChildGroups.Clear();
             }
             foreach (GroupViewModel group in groups)
             {
@@ -414,8 +413,9 @@ namespace MobileNfcReader.Gui.ViewModels
             }
 
             LockViewModel[] locks = group.SelfAndDescendants().SelectMany(g => g.Locks).Distinct().ToArray();
-            string failedUid = WriteFirmware(device, locks, Path.GetFileName(dialog.FileName), File.ReadAllBytes(dialog.FileName));
-            DebugView.Log("Download firmware " + Path.GetFileName(dialog.FileName) + " for " + locks.Length + " locks: " + (failedUid == null ? "done" : "failed at " + failedUid));
+            string fileName = Path.GetFileName(dialog.FileName);
+            string failedUid = WriteFirmware(device, locks, fileName, File.ReadAllBytes(dialog.FileName));
+            DebugView.Log("Download firmware " + fileName + " for " + locks.Length + " locks: " + (failedUid == null ? "done" : "failed at " + failedUid));
             ShowMessage(failedUid == null ? string.Format(Resources.DownloadFirmwareDone, locks.Length) : string.Format(Resources.DownloadFirmwareFailed, failedUid));
         }
 
