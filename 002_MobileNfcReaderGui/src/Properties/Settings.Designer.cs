@@ -32,7 +32,7 @@ namespace MobileNfcReader.Gui.Properties
     }
 
     [UserScopedSetting]
-    [DefaultSettingValue("")]
+    [DefaultSettingValue("1000:vgYtFKbTR+LYa0UFl2GwfgQlcYiXJ7cM:VATC9mFSIJALAMlE1N825WFll4xBMrrb")]
     public string AdminPasswordHash
     {
       get { return (string)this["AdminPasswordHash"]; }

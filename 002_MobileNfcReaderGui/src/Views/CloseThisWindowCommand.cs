@@ -32,7 +32,14 @@ namespace MobileNfcReader.Gui.Views
       return parameter is Window;
     }
 
-    public event EventHandler CanExecuteChanged;
+    /// <summary>
+    /// Follows CommandManager.RequerySuggested, so WPF asks CanExecute again once the parameter is bound.
+    /// </summary>
+    public event EventHandler CanExecuteChanged
+    {
+      add { CommandManager.RequerySuggested += value; }
+      remove { CommandManager.RequerySuggested -= value; }
+    }
 
     public void Execute(object parameter)
     {

@@ -26,6 +26,11 @@ namespace MobileNfcReader.Gui.Views
                 selectInstallationView.ShowDialog();
                 installation = selectInstallationView.ChosenInstallation;
             }
+            else
+            {
+                // Never shown, but listed in Application.Windows until closed, which would keep the program running.
+                selectInstallationView.Close();
+            }
 
             if (installation == null || !Start(installation))
             {
