@@ -130,34 +130,39 @@ namespace MobileNfcReader.Tests
       }
     }
 
-    private const string Version11Database = @"
-CREATE TABLE [Settings] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT, [Key] TEXT, [Value] TEXT);
-INSERT INTO [Settings] ([Key], [Value]) VALUES ('Version', '1.1');
-CREATE TABLE [Lock] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT, [Uid] TEXT, [Name] TEXT, [StatusField] TEXT, [IsEmergencyOpeningEnabled] TEXT);
-INSERT INTO [Lock] ([Id], [Uid], [Name], [StatusField], [IsEmergencyOpeningEnabled]) VALUES (1, '0000000001', 'Low battery opens', '65', 'False'), (2, '0000000002', 'Emergency opening', '1', 'True');
-CREATE TABLE [Permission] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT, [Uid] TEXT, [FirstName] TEXT, [LastName] TEXT, [IsVirgin] TEXT);
-CREATE TABLE [Lock_Permission] ([LockId] INTEGER, [PermissionId] INTEGER);
-CREATE TABLE [Lock_Log] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT, [LockId] INTEGER, [RecordIndex] TEXT, [TimeStamp] TEXT, [Action] TEXT, [PermissionUid] TEXT);";
+    /// <summary>
+    /// Version 1.1 is the 1.11 schema without LowBatteryFunction, with IsEmergencyOpeningEnabled and
+    /// with hexadecimal record indices; its locks as that version wrote them.
+    /// </summary>
+    private static string Version11Database()
+    {
+      return File.ReadAllText("DB-Create.sql")
+        .Replace("('Version', '1.11')", "('Version', '1.1')")
+        .Replace("[LowBatteryFunction] TEXT", "[IsEmergencyOpeningEnabled] TEXT") + @"
+INSERT INTO [Lock] ([Id], [Uid], [Name], [DeviceType], [StatusField], [AutomaticOpeningFunction], [ActivateOfficeFunction], [ActivateSound], [ExternalInputFunction], [ExternalOutputFunction], [AlarmResetFunction], [IsEmergencyOpeningEnabled])
+VALUES (1, '0000000001', 'Low battery opens', '1', '65', '0', 'False', 'False', '0', '0', '0', 'False'), (2, '0000000002', 'Emergency opening', '1', '1', '0', 'False', 'False', '0', '0', '0', 'True');";
+    }
 
     private const string Version11Logs = @"
 INSERT INTO [Lock_Log] ([LockId], [RecordIndex], [TimeStamp], [Action], [PermissionUid]) VALUES (1, '00FF', '2020-01-01 10:00:00', '0', ''), (1, '1A', '2020-01-01 11:00:00', '1', '');";
 
     [Fact]
-    public void Version11DatabaseIsUpgradedAndBackedUp()
+    public async Task Version11DatabaseIsUpgradedBackedUpAndLoaded()
     {
       string path = Installation.PathOf("Old");
-      Execute(path, Version11Database + Version11Logs);
+      Execute(path, Version11Database() + Version11Logs);
 
       using (var datastore = new SQLiteDatastore(path, 0))
       {
         Assert.True(datastore.DidAlreadyExist);
+        // Bit 6 of the status field meant "opens on low battery" up to 1.3 and "emergency opening" from 1.4 on.
+        var locks = (await datastore.GetAsync<LockViewModel>()).OrderBy(l => l.Uid).ToArray();
+        Assert.Equal(new[] { 3, 0 }, locks.Select(l => (int)l.SelectedLowBatteryFunction.Key));
+        Assert.Equal(new byte[] { 1, 65 }, locks.Select(l => l.StatusField.Value));
       }
 
       Assert.Equal(new[] { "1.11" }, Query(path, "SELECT [Value] FROM [Settings] WHERE [Key] = 'Version';"));
       Assert.Equal(new[] { "255", "26" }, Query(path, "SELECT [RecordIndex] FROM [Lock_Log] ORDER BY [Id];"));
-      // Bit 6 of the status field meant "opens on low battery" up to 1.3 and "emergency opening" from 1.4 on.
-      Assert.Equal(new[] { "3", "0" }, Query(path, "SELECT [LowBatteryFunction] FROM [Lock] ORDER BY [Id];"));
-      Assert.Equal(new[] { "1", "65" }, Query(path, "SELECT [StatusField] FROM [Lock] ORDER BY [Id];"));
       Assert.True(File.Exists(Path.Combine(Installation.Folder, "Backups", "Old_DBv1.1.sqlite")));
     }
 
@@ -165,7 +170,7 @@ INSERT INTO [Lock_Log] ([LockId], [RecordIndex], [TimeStamp], [Action], [Permiss
     public void Version11DatabaseWithoutLogsIsUpgraded()
     {
       string path = Installation.PathOf("OldEmpty");
-      Execute(path, Version11Database);
+      Execute(path, Version11Database());
 
       new SQLiteDatastore(path, 0).Dispose();
 
