@@ -453,17 +453,17 @@ namespace MobileNfcReader
       bool finished = false;
       do
       {
-        var current = ReadFile(handle, _offset, MaximumPacketSize);
+        var current = ReadFile(handle, _offset, MaximumDataSize);
         if (current == null)
           return null;
 
         data = data.Concat(current);
 
-        if (current.Count < MaximumPacketSize)
+        if (current.Count < MaximumDataSize)
           finished = true;
 
         if (!finished)
-          _offset += MaximumPacketSize;
+          _offset += MaximumDataSize;
       }
       while (!finished);
       return data.ToArray();

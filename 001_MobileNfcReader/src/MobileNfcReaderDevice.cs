@@ -14,6 +14,7 @@ namespace MobileNfcReader
 
     public static void Dispose()
     {
+      lock (Lock)
       lock (PortNames)
       {
         foreach (var comInterface in PortNames.Values)

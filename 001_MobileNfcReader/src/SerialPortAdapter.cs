@@ -143,9 +143,9 @@ namespace MobileNfcReader
                 int fullPartitions = data.Count / partitionSize;
                 if (fullPartitions > 0)
                 {
-                    byte[] partition = new byte[partitionSize];
                     for (int i = 0; i < fullPartitions; ++i)
                     {
+                        byte[] partition = new byte[partitionSize];
                         Array.Copy(array, i * partitionSize, partition, 0, partitionSize);
                         yield return partition;
                     }
@@ -164,9 +164,9 @@ namespace MobileNfcReader
                 int fullPartitions = data.Count / partitionSize;
                 if (fullPartitions > 0)
                 {
-                    byte[] partition = new byte[partitionSize];
                     for (int i = 0; i < fullPartitions; ++i)
                     {
+                        byte[] partition = new byte[partitionSize];
                         int offset = partitionSize * i;
                         for (int j = 0; j < partitionSize; ++j)
                             partition[j] = data[offset + j];
@@ -291,12 +291,12 @@ namespace MobileNfcReader
                     catch (IOException)
                     {
                         OnError();
-                        return;
+                        continue;
                     }
                     if (bytesRead == 0)
                     {
-                        SerialPort.Close();
-                        return;
+                        OnError();
+                        continue;
                     }
                     if (bytesRead == buffer.Length)
                         OnDataReceived(buffer);
