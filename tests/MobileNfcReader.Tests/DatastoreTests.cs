@@ -199,10 +199,17 @@ INSERT INTO [Lock_Log] ([LockId], [RecordIndex], [TimeStamp], [Action], [Permiss
         File.WriteAllText(Path.Combine(backups, "Cyclic_" + i + ".sqlite"), "");
       }
 
-      using (var datastore = new SQLiteDatastore(Installation.PathOf("Cyclic"), 0))
+      string path = Installation.PathOf("Cyclic");
+      using (var datastore = new SQLiteDatastore(path, 0))
       {
         await datastore.CreateCyclicBackupAsync();
+
+        // The reopened connection still deletes a lock's log records with the lock.
+        var lockViewModel = await datastore.CreateAsync<LockViewModel>(new LockViewModel { Uid = "0000000001" }.GetData());
+        await datastore.CreateAsync(lockViewModel, new LogViewModel { RecordIndex = 1, Action = 0, PermissionUid = "" }, DateTime.Now, "LockId");
+        await datastore.DeleteAsync(lockViewModel);
       }
+      Assert.Empty(Query(path, "SELECT [Id] FROM [Lock_Log];"));
 
       Assert.False(File.Exists(Path.Combine(backups, "Cyclic_1.sqlite")));
       Assert.True(File.Exists(Path.Combine(backups, "Cyclic_2.sqlite")));

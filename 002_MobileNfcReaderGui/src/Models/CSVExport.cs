@@ -92,13 +92,13 @@ namespace MobileNfcReader.Gui.Models
 
                     while ((line = reader.ReadLine()) != null)
                     {
+                        ++lineNumber;
+
                         // Skip empty lines
                         if (line == "")
                         {
                             continue;
                         }
-
-                        ++lineNumber;
 
                         // Split up the line
                         parts = line.Split(ColumnSeparator);

@@ -1,7 +1,7 @@
 /*
  * Keeps objects by type and string id through weak references, so a cached object can still be
  * collected once nothing else holds it. Set stores or removes an entry, TryGet looks one up, and
- * Flush empties everything. Set and TryGet lock the shared dictionary.
+ * Flush empties everything. Set, TryGet and Flush lock the shared dictionary.
  */
 using System;
 using System.Collections.Generic;
@@ -62,7 +62,10 @@ namespace MobileNfcReader.Gui.Models
         }
         public void Flush()
         {
-            Data.Clear();
+            lock (Data)
+            {
+                Data.Clear();
+            }
         }
     }
 }

@@ -16,8 +16,9 @@ namespace MobileNfcReader.Gui.Models
         private List<long> lapsInMilliseconds = new List<long>();
         public long Lap()
         {
-            var elapsed = ElapsedMilliseconds - lastElapsedMilliseconds;
-            lastElapsedMilliseconds = ElapsedMilliseconds;
+            var now = ElapsedMilliseconds;
+            var elapsed = now - lastElapsedMilliseconds;
+            lastElapsedMilliseconds = now;
             lapsInMilliseconds.Add(elapsed);
             return elapsed;
         }

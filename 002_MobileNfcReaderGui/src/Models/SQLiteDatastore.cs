@@ -511,6 +511,8 @@ namespace MobileNfcReader.Gui.Models
 
                 datastoreObject = new T();
                 var objectData = GetData(GetTableName<T>(), id);
+                if (objectData == null)
+                    return null;
                 datastoreObject.Id = objectData[PrimaryKeyName];
                 datastoreObject.SetData(objectData);
                 Cache.Set(id, datastoreObject);
@@ -622,7 +624,7 @@ namespace MobileNfcReader.Gui.Models
 
                 foreach (string idToFlush in idsToFlush)
                     Cache.Set<T>(idToFlush, default(T));
-            }, CancellationToken.None, TaskCreationOptions.None, Schedulers.ConcurrentScheduler);
+            }, CancellationToken.None, TaskCreationOptions.None, Schedulers.ExclusiveScheduler);
         }
 
         private static string GetTableName(IDatastoreObject datastoreObject)
@@ -722,7 +724,7 @@ namespace MobileNfcReader.Gui.Models
                 var number = CalculateBackupNumberAndDeleteTooOldBackups(backupDirectory, name, suffix);
 
                 CreateBackup(backupDirectory, name + "_" + number, suffix);
-            }, CancellationToken.None, TaskCreationOptions.None, Schedulers.ConcurrentScheduler);
+            }, CancellationToken.None, TaskCreationOptions.None, Schedulers.ExclusiveScheduler);
         }
 
         private void CreateBackup(string directory, string name, string suffix)
@@ -749,6 +751,11 @@ namespace MobileNfcReader.Gui.Models
             finally
             {
                 Connection.Open();
+                // Foreign keys are a setting of each connection, so the reopened one needs it again.
+                using (var command = new SQLiteCommand("PRAGMA foreign_keys = True;", Connection))
+                {
+                    command.ExecuteNonQuery();
+                }
             }
         }
 

@@ -42,7 +42,20 @@ namespace MobileNfcReader.Gui.ViewModels
 
         public Installation ChosenInstallation { get; private set; }
 
-        public Installation SelectedInstallation { get; set; }
+        private Installation BackingFieldSelectedInstallation;
+        public Installation SelectedInstallation
+        {
+            get
+            {
+                return BackingFieldSelectedInstallation;
+            }
+            set
+            {
+                if (BackingFieldSelectedInstallation == value) return;
+                BackingFieldSelectedInstallation = value;
+                OnPropertyChanged(nameof(SelectedInstallation));
+            }
+        }
 
 
         public ICommand RefreshInstallationList { get; private set; }

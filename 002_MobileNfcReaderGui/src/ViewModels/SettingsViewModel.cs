@@ -56,7 +56,8 @@ namespace MobileNfcReader.Gui.ViewModels
         }
         /// <summary>
         /// Restores the settings defaults and shows them in Lock, but does not close the screen;
-        /// the new name and the restored hash and culture are only set in memory until Save runs.
+        /// Reset stores the defaults at once, so the new name and the restored hash and culture
+        /// are stored with them.
         /// </summary>
         private void DoResetSettings()
         {
@@ -71,6 +72,7 @@ namespace MobileNfcReader.Gui.ViewModels
             // password hash or switches the language.
             ApplicationSettings.AdminPasswordHash = backupHash;
             ApplicationSettings.Culture = backupCulture;
+            ApplicationSettings.Save();
             //copy to model
             CopySettingsToModel();
         }
