@@ -17,10 +17,10 @@ namespace MobileNfcReader
     public byte FirmwareVersionMinor { get; private set; }
     public bool IsFirmwareVersionValid { get; private set; }
 
-    public ADeviceInfo(string hardwareVersion, string softwareVersion, string deviceName, string deviceSerial)
+    public ADeviceInfo(string hardwareVersion, string firmwareVersion, string deviceName, string deviceSerial)
     {
       HardwareVersion = hardwareVersion;
-      FirmwareVersion = softwareVersion;
+      FirmwareVersion = firmwareVersion;
       DeviceName = deviceName;
       DeviceSerial = deviceSerial;
       ParseFirmwareVersion();

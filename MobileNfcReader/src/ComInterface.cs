@@ -110,8 +110,8 @@ namespace MobileNfcReader
       var success = true;
 
       string hardwareVersion = null;
-      string softwareVersion = null;
-      if (!GetVersions(out hardwareVersion, out softwareVersion))
+      string firmwareVersion = null;
+      if (!GetVersions(out hardwareVersion, out firmwareVersion))
         success = false;
 
       string deviceName = null;
@@ -122,7 +122,7 @@ namespace MobileNfcReader
       if (!GetDeviceSerial(out deviceSerial))
         success = false;
 
-      DeviceInfo = new ADeviceInfo(hardwareVersion, softwareVersion, deviceName, deviceSerial);
+      DeviceInfo = new ADeviceInfo(hardwareVersion, firmwareVersion, deviceName, deviceSerial);
       return success;
     }
 
@@ -236,7 +236,7 @@ namespace MobileNfcReader
 
         Send(new Packet(PacketCommand.GetLockUids));
 
-        var list = new List<string>();
+        var uids = new List<string>();
 
         Packet response;
 
@@ -249,13 +249,13 @@ namespace MobileNfcReader
           {
             case PacketCommand.Acknowledge:
               {
-                return list.ToArray();
+                return uids.ToArray();
               }
 
             case PacketCommand.LockUid:
               {
                 var uid = Encoding.UTF8.GetString(response.Data as byte[] ?? response.Data.ToArray()).Replace(".", string.Empty);
-                list.Add(uid);
+                uids.Add(uid);
                 break;
               }
 
@@ -289,8 +289,8 @@ namespace MobileNfcReader
         var path = "/" + uid.Substring(0, 7) + "." + uid.Substring(7);
         Send(new Packet(PacketCommand.GetLogs, Encoding.UTF8.GetBytes(path + "\0")));
 
-        var list = new List<byte>();
-        var dictionary = new Dictionary<string, byte[]>();
+        var fileData = new List<byte>();
+        var files = new Dictionary<string, byte[]>();
 
         var currentFile = string.Empty;
         Packet response;
@@ -305,14 +305,14 @@ namespace MobileNfcReader
           {
             case PacketCommand.FileData:
               {
-                list.AddRange(response.Data);
+                fileData.AddRange(response.Data);
                 break;
               }
 
             case PacketCommand.Acknowledge:
               {
-                if (list.Count > 0 && !string.IsNullOrEmpty(currentFile))
-                  dictionary[currentFile] = list.ToArray();
+                if (fileData.Count > 0 && !string.IsNullOrEmpty(currentFile))
+                  files[currentFile] = fileData.ToArray();
 
                 acknowledgeReceived = true;
                 break;
@@ -320,12 +320,12 @@ namespace MobileNfcReader
 
             case PacketCommand.FileName:
               {
-                if (list.Count > 0 && !string.IsNullOrEmpty(currentFile))
-                  dictionary[currentFile] = list.ToArray();
+                if (fileData.Count > 0 && !string.IsNullOrEmpty(currentFile))
+                  files[currentFile] = fileData.ToArray();
 
                 currentFile = Encoding.UTF8.GetString(response.Data as byte[] ?? response.Data.ToArray());
 
-                list.Clear();
+                fileData.Clear();
 
                 if (callback != null)
                   callback(currentFile);
@@ -347,13 +347,13 @@ namespace MobileNfcReader
 
         if (deleteLogs)
         {
-          foreach (var kvp in dictionary)
+          foreach (var kvp in files)
           {
             DeleteFile(path + "/" + kvp.Key);
           }
         }
 
-        return dictionary;
+        return files;
       }
     }
 
@@ -449,11 +449,10 @@ namespace MobileNfcReader
     {
       IEnumerable<byte> data = Enumerable.Empty<byte>();
 
-      int _offset = offset;
       bool finished = false;
       do
       {
-        var current = ReadFile(handle, _offset, MaximumDataSize);
+        var current = ReadFile(handle, offset, MaximumDataSize);
         if (current == null)
           return null;
 
@@ -463,7 +462,7 @@ namespace MobileNfcReader
           finished = true;
 
         if (!finished)
-          _offset += MaximumDataSize;
+          offset += MaximumDataSize;
       }
       while (!finished);
       return data.ToArray();
@@ -479,7 +478,7 @@ namespace MobileNfcReader
         if (RxBuffer.Count < HeaderSize + dataLength + ChecksumSize)
           return null;
 
-        var packet = new Packet(command, RxBuffer.Skip(3).Take(dataLength));
+        var packet = new Packet(command, RxBuffer.Skip(HeaderSize).Take(dataLength));
         var receivedChecksum = RxBuffer[HeaderSize + dataLength + ChecksumSize - 1];
 
         if (packet.Checksum != receivedChecksum)
@@ -523,7 +522,7 @@ namespace MobileNfcReader
         Send(new Packet(PacketCommand.SetDateTime, data));
 
         Packet response;
-        if (!ReceivedPackets.TryTake(out response, 5000))
+        if (!ReceivedPackets.TryTake(out response, DefaultTimeout))
           return false;
 
         if (response.Command != PacketCommand.Acknowledge)

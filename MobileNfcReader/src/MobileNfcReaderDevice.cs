@@ -29,7 +29,7 @@ namespace MobileNfcReader
     {
       lock (Lock)
       {
-        var hashSet = new HashSet<string>();
+        var foundPortNames = new HashSet<string>();
         try
         {
           using (var searcher = new ManagementObjectSearcher("Select * from Win32_SerialPort"))
@@ -40,7 +40,7 @@ namespace MobileNfcReader
               {
                 if (managementObject["Name"].ToString().Contains("NFC Mobile Tool"))
                 {
-                  hashSet.Add(managementObject["DeviceID"].ToString());
+                  foundPortNames.Add(managementObject["DeviceID"].ToString());
                 }
               }
             }
@@ -56,7 +56,7 @@ namespace MobileNfcReader
         }
         PortNames.Clear();
 
-        Parallel.ForEach(hashSet, ScanInternal);
+        Parallel.ForEach(foundPortNames, ScanInternal);
 
         return PortNames.Values.ToArray();
       }

@@ -10,7 +10,7 @@ namespace MobileNfcReader
     {
       Command = command;
       Data = new byte[0];
-      Checksum = CaclulateChecksum();
+      Checksum = CalculateChecksum();
     }
 
     public Packet(PacketCommand command, IEnumerable<byte> data)
@@ -20,7 +20,7 @@ namespace MobileNfcReader
 
       Command = command;
       Data = data.ToArray();
-      Checksum = CaclulateChecksum();
+      Checksum = CalculateChecksum();
     }
 
     public Packet(PacketCommand command, IEnumerable<byte> data, byte checksum)
@@ -40,7 +40,7 @@ namespace MobileNfcReader
     private IReadOnlyList<byte> BackingFieldData;
     public IReadOnlyList<byte> Data { get { return BackingFieldData; } set { if (value == null) throw new ArgumentNullException("value"); if (value.Count < 0 || value.Count > 65535) throw new ArgumentException("Packet data must be in range 0 to 65535.", "value"); BackingFieldData = value; } }
 
-    public byte CaclulateChecksum()
+    public byte CalculateChecksum()
     {
       var xor = (byte)Command;
       xor ^= (byte)((DataLength >> 8) & 0xFF);
@@ -56,7 +56,7 @@ namespace MobileNfcReader
 
     public bool IsValid()
     {
-      return Checksum == CaclulateChecksum();
+      return Checksum == CalculateChecksum();
     }
 
     public IReadOnlyList<byte> ToBytes()

@@ -59,7 +59,7 @@ namespace MobileNfcReader
                 SerialPort.DtrEnable = true;
                 SerialPort.Encoding = Encoding.UTF8;
                 SerialPort.NewLine = Environment.NewLine;
-                SerialPort.ParityReplace = (byte)0;
+                SerialPort.ParityReplace = 0;
                 SerialPort.DiscardNull = false;
                 SerialPort.ReceivedBytesThreshold = 1;
                 BackgroundThread = new Thread(BackgroundThreadEntryPoint)
