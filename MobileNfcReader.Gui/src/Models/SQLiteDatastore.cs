@@ -51,7 +51,7 @@ namespace MobileNfcReader.Gui.Models
 
         private readonly ConcurrentExclusiveSchedulerPair Schedulers;
         private SQLiteConnection Connection;
-        private string BackingFieldPath;
+        private string DatabasePath;
         private bool BackingFieldDidAlreadyExist;
 
         public SQLiteDatastore(string path, int maximumRetries)
@@ -68,7 +68,7 @@ namespace MobileNfcReader.Gui.Models
             UpdateInformations[new Version(1, 9)] = new SQLiteUpdateInformation("DB-UpdateFromV1.9.sql");
             UpdateInformations[new Version(1, 10)] = new SQLiteUpdateInformation("DB-UpdateFromV1.10.sql");
 
-            BackingFieldPath = path;
+            DatabasePath = path;
             try
             {
                 Schedulers = new ConcurrentExclusiveSchedulerPair();
@@ -183,8 +183,7 @@ namespace MobileNfcReader.Gui.Models
             bool isFirstUpdate = true;
             while (true)
             {
-                string versionString = null;
-                versionString = GetVersionStringFromDB();
+                string versionString = GetVersionStringFromDB();
 
                 if (versionString == null)
                 {
@@ -707,9 +706,9 @@ namespace MobileNfcReader.Gui.Models
             if (dbVersionString == null)
                 dbVersionString = "x.x";
 
-            string backupName = Path.GetFileNameWithoutExtension(BackingFieldPath) + "_DBv" + dbVersionString;
-            string backupDirectory = Path.Combine(Path.GetDirectoryName(BackingFieldPath), "Backups");
-            string suffix = Path.GetExtension(BackingFieldPath);
+            string backupName = Path.GetFileNameWithoutExtension(DatabasePath) + "_DBv" + dbVersionString;
+            string backupDirectory = Path.Combine(Path.GetDirectoryName(DatabasePath), "Backups");
+            string suffix = Path.GetExtension(DatabasePath);
             CreateBackup(backupDirectory, backupName, suffix);
         }
 
@@ -717,9 +716,9 @@ namespace MobileNfcReader.Gui.Models
         {
             return Task.Factory.StartNew(() =>
             {
-                var name = Path.GetFileNameWithoutExtension(BackingFieldPath);
-                var backupDirectory = Path.Combine(Path.GetDirectoryName(BackingFieldPath), "Backups");
-                var suffix = Path.GetExtension(BackingFieldPath);
+                var name = Path.GetFileNameWithoutExtension(DatabasePath);
+                var backupDirectory = Path.Combine(Path.GetDirectoryName(DatabasePath), "Backups");
+                var suffix = Path.GetExtension(DatabasePath);
 
                 var number = CalculateBackupNumberAndDeleteTooOldBackups(backupDirectory, name, suffix);
 
@@ -740,7 +739,7 @@ namespace MobileNfcReader.Gui.Models
                     Directory.CreateDirectory(directory);
                 }
 
-                File.Copy(BackingFieldPath, destination, true);
+                File.Copy(DatabasePath, destination, true);
             }
 
             catch
@@ -1131,18 +1130,18 @@ namespace MobileNfcReader.Gui.Models
 
         public async Task<bool> ImportAsync<T>(T datastoreObject) where T : class, IDatastoreObject, new()
         {
-            using (var transacion = Connection.BeginTransaction())
+            using (var transaction = Connection.BeginTransaction())
             {
                 try
                 {
                     datastoreObject.Id = await CreateAsync(GetTableName<T>(), datastoreObject.GetData());
                     Cache.Set(datastoreObject.Id, datastoreObject);
-                    transacion.Commit();
+                    transaction.Commit();
                     return true;
                 }
                 catch (SQLiteException)
                 {
-                    transacion.Rollback();
+                    transaction.Rollback();
 
                     return false;
                 }

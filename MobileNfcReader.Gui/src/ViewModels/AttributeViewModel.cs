@@ -6,8 +6,8 @@ namespace MobileNfcReader.Gui.ViewModels
 {
     public class AttributeViewModel : ViewModel, IDatastoreObject
     {
-        public string CategoryId { get { return backingFieldCategoryId; } set { if (backingFieldCategoryId == value) { return; } backingFieldCategoryId = value; OnPropertyChanged(nameof(CategoryId)); } }
-        private string backingFieldCategoryId;
+        public string CategoryId { get { return BackingFieldCategoryId; } set { if (BackingFieldCategoryId == value) { return; } BackingFieldCategoryId = value; OnPropertyChanged(nameof(CategoryId)); } }
+        private string BackingFieldCategoryId;
 
         public string Value { get { return BackingFieldValue; } set { if (BackingFieldValue == value) { return; } BackingFieldValue = value; OnPropertyChanged(nameof(Value)); } }
         private string BackingFieldValue;

@@ -6,8 +6,8 @@ namespace MobileNfcReader.Gui.ViewModels
 
     internal class CategoryViewModel : ViewModel, IDatastoreObject
     {
-        public string Name { get { return BackingFieldValue; } set { if (BackingFieldValue == value) { return; } BackingFieldValue = value; OnPropertyChanged(nameof(Name)); } }
-        private string BackingFieldValue;
+        public string Name { get { return BackingFieldName; } set { if (BackingFieldName == value) { return; } BackingFieldName = value; OnPropertyChanged(nameof(Name)); } }
+        private string BackingFieldName;
 
         #region IDatastoreObject Methods
 

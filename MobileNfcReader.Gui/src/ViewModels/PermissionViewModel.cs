@@ -80,10 +80,10 @@ namespace MobileNfcReader.Gui.ViewModels
         {
             get
             {
-                GroupViewModel cur_gvm = MainViewModel.Instance.CurrentGroupOfInterest;
-                if (cur_gvm == null) return false;
+                GroupViewModel currentGroup = MainViewModel.Instance.CurrentGroupOfInterest;
+                if (currentGroup == null) return false;
 
-                return cur_gvm.ContainsPermission(this, GroupViewModel.NestDirection.Upwards);
+                return currentGroup.ContainsPermission(this, GroupViewModel.NestDirection.Upwards);
             }
         }
         public void InvalidateIsLinkedGroupSelected()
@@ -119,7 +119,7 @@ namespace MobileNfcReader.Gui.ViewModels
                 if (BackingFieldUid == value) return;
                 BackingFieldUid = value;
 
-                BackingFieldUidFilledUp = value;
+                FilledUpUid = value;
 
                 IReadOnlyList<byte> uid;
                 string val = value; FillLeadingZeros(ref val, 20);
@@ -136,7 +136,7 @@ namespace MobileNfcReader.Gui.ViewModels
                 {
                     UidBytes = uid;
 
-                    BackingFieldUidFilledUp = ViewModel.ToString(UidBytes);
+                    FilledUpUid = ViewModel.ToString(UidBytes);
                     ClearPropertyErrors(nameof(Uid));
 
                     BackingFieldUidDecimal = new BigInteger(UidBytes.Reverse().Concat(new byte[] { 0x00 }).ToArray()).ToString();
@@ -193,10 +193,10 @@ namespace MobileNfcReader.Gui.ViewModels
 
 
                     UidBytes = uidLongVersion;
-                    BackingFieldUidFilledUp = ToString(UidBytes);
+                    FilledUpUid = ToString(UidBytes);
                     ClearPropertyErrors(nameof(UidDecimal));
 
-                    BackingFieldUid = BackingFieldUidFilledUp;
+                    BackingFieldUid = FilledUpUid;
                     ClearErrors(nameof(Uid));
                     OnPropertyChanged(nameof(Uid));
                 }
@@ -205,10 +205,10 @@ namespace MobileNfcReader.Gui.ViewModels
             }
         }
 
-        private string BackingFieldUidFilledUp;
+        private string FilledUpUid;
         public void ApplyFilledUpUid()
         {
-            this.Uid = BackingFieldUidFilledUp;
+            this.Uid = FilledUpUid;
         }
 
         public SmartObservableCollection<GroupViewModel> RelatedGroups { get; private set; }
@@ -368,7 +368,7 @@ namespace MobileNfcReader.Gui.ViewModels
             this.LastName = Resources.DefaultLastName;
             this.Remarks = string.Empty;
 
-            FillUpUid = new DelegateCommand(() => { Uid = BackingFieldUidFilledUp; });
+            FillUpUid = new DelegateCommand(() => { Uid = FilledUpUid; });
 
             SelectedAttributes = new Dictionary<string, AttributeViewModel>();
             SelectedAttributeByCategoryId = new IndexedProperty<string, AttributeViewModel>(id =>
@@ -388,7 +388,7 @@ namespace MobileNfcReader.Gui.ViewModels
         {
             return new Dictionary<string, string>()
             {
-                { nameof(Uid), BackingFieldUidFilledUp },
+                { nameof(Uid), FilledUpUid },
                 { nameof(FirstName), this.FirstName },
                 { nameof(LastName), this.LastName },
                 { nameof(IsVirgin), this.IsVirgin.ToString(CultureInfo.InvariantCulture) }

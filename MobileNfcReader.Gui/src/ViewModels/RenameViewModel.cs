@@ -121,17 +121,17 @@ namespace MobileNfcReader.Gui.ViewModels
         }
 
 
-        RenameOptionType BackingFieldRenameTarget = RenameOptionType.Other;
+        RenameOptionType BackingFieldRenameOption = RenameOptionType.Other;
         /// <summary>
         /// Gets the rename option
         /// </summary>
         public RenameOptionType RenameOption
         {
-            get { return BackingFieldRenameTarget; }
+            get { return BackingFieldRenameOption; }
             private set
             {
-                if (BackingFieldRenameTarget == value) return;
-                BackingFieldRenameTarget = value;
+                if (BackingFieldRenameOption == value) return;
+                BackingFieldRenameOption = value;
                 OnPropertyChanged(nameof(RenameOption));
             }
         }

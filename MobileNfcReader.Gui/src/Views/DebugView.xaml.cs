@@ -17,13 +17,13 @@ namespace MobileNfcReader.Gui.Views
     /// Replaced by each new instance, so before the first window is constructed Log discards its
     /// lines.
     /// </summary>
-    private static DebugView BackingFieldInstance = null;
+    private static DebugView Instance = null;
 
     public DebugView()
     {
       InitializeComponent();
 
-      BackingFieldInstance = this;
+      Instance = this;
     }
 
     static DebugView()
@@ -32,9 +32,9 @@ namespace MobileNfcReader.Gui.Views
 
     public static void Log(string line)
     {
-      if (BackingFieldInstance != null)
+      if (Instance != null)
       {
-        BackingFieldInstance.lbDebugLog.Items.Add(line);
+        Instance.lbDebugLog.Items.Add(line);
       }
     }
   }
